@@ -55,29 +55,15 @@ namespace FensaTro.Tests
         {
             string dir = Window.TempDir();
             using (Helper cable = Helper.Cable(dir))
-            using (MainForm form = Window.Open("ComPort"))
             {
-                form.textAddress.Text = dir + "/ttyA";
-                Window.WriteFirmware(form.textFile.Text = Path.Combine(dir, "fw.bin"));
-                Window.Run(form);
-
-                Assert.Equal("Transfer failed at: Initializing bootloader", form.labelStatus.Text);
+                Assert.Equal("Transfer failed at: Initializing bootloader", Window.FinalStatus("ComPort", dir + "/ttyA", ""));
             }
         }
 
         [Fact]
         public void AddressWhereNothingListensCannotConnect()
         {
-            string dir = Window.TempDir();
-            using (MainForm form = Window.Open("TcpComPort"))
-            {
-                form.textAddress.Text = "127.0.0.1";
-                form.textPort.Text = "4002";
-                Window.WriteFirmware(form.textFile.Text = Path.Combine(dir, "fw.bin"));
-                Window.Run(form);
-
-                Assert.StartsWith("Unable to connect", form.labelStatus.Text);
-            }
+            Assert.StartsWith("Unable to connect", Window.FinalStatus("TcpComPort", "127.0.0.1", "4002"));
         }
 
         [Fact]

@@ -26,15 +26,7 @@ namespace FensaTro.Tests
         [Fact]
         public void DeviceThatDoesNotWakeIsNotFound()
         {
-            string dir = Window.TempDir();
-            using (MainForm form = Window.Open("TcpComCenter"))
-            {
-                form.textAddress.Text = "127.0.0.1";
-                Window.WriteFirmware(form.textFile.Text = Path.Combine(dir, "dial(v2).bin"));
-                Window.Run(form);
-
-                Assert.StartsWith("Failed to find device at: ", form.labelStatus.Text);
-            }
+            Assert.StartsWith("Failed to find device at: ", Window.FinalStatus("TcpComCenter", "127.0.0.1", ""));
         }
     }
 }

@@ -40,6 +40,22 @@ namespace FensaTro.Tests
             }
         }
 
+        /// <summary>
+        /// Sends a firmware file to the address with the device of updateMethod and gives the
+        /// status line that the window ends in.
+        /// </summary>
+        public static string FinalStatus(string updateMethod, string address, string tcpPort)
+        {
+            using (MainForm form = Open(updateMethod))
+            {
+                form.textAddress.Text = address;
+                form.textPort.Text = tcpPort;
+                WriteFirmware(form.textFile.Text = Path.Combine(TempDir(), "fw.bin"));
+                Run(form);
+                return form.labelStatus.Text;
+            }
+        }
+
         public static string TempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "fensatro-" + Guid.NewGuid().ToString("N"));
