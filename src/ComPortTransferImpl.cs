@@ -191,19 +191,23 @@ namespace FensaTro
                     // Waits half a second after the bootloader request before starting the image.
                     System.Threading.Thread.Sleep(500);
 
-                    // Only firmware types 0, 1 and 2 get a flash address. Any other value is sent
-                    // with address 0.
+                    // Only firmware types 0, 1 and 2 get a flash address and a size cap. Any other
+                    // value is sent with address 0 and no cap.
+                    long maxByteCount = fileStream.Length;
                     if (firmwareType == 0)
                     {
                         flashAddress = 0x08003000;
+                        maxByteCount = Math.Min(maxByteCount, 53247);
                     }
                     else if (firmwareType == 1)
                     {
                         flashAddress = 0x0800E000;
+                        maxByteCount = Math.Min(maxByteCount, 131071);
                     }
                     else if (firmwareType == 2)
                     {
                         flashAddress = 0x08000000;
+                        maxByteCount = Math.Min(maxByteCount, 12287);
                     }
 
                     string version = deviceConfig.AppVersion;
@@ -237,8 +241,8 @@ namespace FensaTro
                         // Format "0,0" shows zero as "00".
                         lastLocation = String.Format("Transfer {0:0,0} of {1:0,0} bytes.", totalBytes, fileStream.Length);
 
-                        //Read from file and send to device
-                        while (successfulTransfer && (bytesRead = fileStream.Read(buf, 0, buf.Length)) != 0)
+                        //Read from file, up to the cap, and send to device
+                        while (successfulTransfer && (bytesRead = fileStream.Read(buf, 0, (int)Math.Min(buf.Length, maxByteCount - totalBytes))) != 0)
                         {
                             // The block index starts at 0 and counts blocks sent, not bytes.
                             successfulTransfer = serialPort.ldrSendDialCodeBlock(blockIndex, buf);

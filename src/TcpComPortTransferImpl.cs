@@ -163,8 +163,6 @@ namespace FensaTro
 					if(firmwareType == 0)
 					{
 						startAddr = 0x08003000;
-						// The cap is computed but never limits the read loop below, which still
-						// sends the whole file.
 						maxByteCount = (maxByteCount > 53247) ? 53247 : maxByteCount;
 					}
 					else if(firmwareType == 1)
@@ -212,9 +210,9 @@ namespace FensaTro
 							+ string.Format("{0:0,0}", fileStream.Length) 
 							+ " bytes.";
 
-						// Stops on the first failed block or at end of file; a short last block is
-						// sent padded with zeros.
-						while (successfulTransfer && (bytesRead = this.fileStream.Read(dataBuffer, 0,  dataBuffer.Length)) != 0)
+						// Stops on the first failed block, at end of file or at the cap; a short last
+						// block is sent padded with zeros.
+						while (successfulTransfer && (bytesRead = this.fileStream.Read(dataBuffer, 0,  (int)Math.Min(dataBuffer.Length, maxByteCount - bytesTransferred))) != 0)
 						{
 							//SEND_DATA_BLOCK
 							successfulTransfer = tcpPort.ldrSendDialCodeBlock(blockNum, dataBuffer);

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -9,7 +10,8 @@ namespace FensaTro.Tests
     {
         /// <summary>
         /// Flashes a 1,300-byte file through the device stand-in: it must hold the file padded
-        /// with zeros to whole blocks and have ACKed the verify.
+        /// with zeros to whole blocks and have ACKed the verify. A bootloader file longer than
+        /// its 12,287-byte cap must reach the device cut at the cap.
         /// </summary>
         private static void FlashAndCheck(MainForm form, Helper device, string dir)
         {
@@ -22,6 +24,13 @@ namespace FensaTro.Tests
             Assert.Equal(padded, File.ReadAllBytes(Path.Combine(dir, "got.bin")));
             Assert.Equal("Transfer complete.", form.labelStatus.Text);
             Assert.Equal(form.progressBar1.Maximum, form.progressBar1.Value);
+
+            form.comboFirmware.SelectedIndex = 2;
+            data = Window.WriteFirmware(form.textFile.Text = Path.Combine(dir, "boot.bin"), 13000);
+            Window.Run(form);
+            byte[] capped = new byte[12288];
+            Array.Copy(data, capped, 12287);
+            Assert.Equal(capped, File.ReadAllBytes(Path.Combine(dir, "got.bin")));
         }
 
         [Fact]

@@ -66,10 +66,10 @@ namespace FensaTro.Tests
         /// <summary>
         /// A firmware file whose length is not a multiple of the 512-byte block.
         /// </summary>
-        public static byte[] WriteFirmware(string path)
+        public static byte[] WriteFirmware(string path, int length = 1300)
         {
-            byte[] data = new byte[1300];
-            new Random(1300).NextBytes(data);
+            byte[] data = new byte[length];
+            new Random(length).NextBytes(data);
             File.WriteAllBytes(path, data);
             return data;
         }
