@@ -322,6 +322,7 @@ namespace FensaTro
 				{
 					success = true;
 				}
+				resp.Close();
 			}
 			catch(Exception){/*just ignore and return false*/}
 
