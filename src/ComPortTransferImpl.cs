@@ -249,7 +249,7 @@ namespace FensaTro
                             blockIndex++;
 
                             //Update progress bar
-                            totalBytes += (int)bytesRead;
+                            totalBytes += bytesRead;
                             string message = String.Format("Transferred {0:0,0} of {1:0,0} bytes.", totalBytes, fileStream.Length);
                             lastLocation = String.Format("Transfer {0:0,0} of {1:0,0} bytes.", totalBytes, fileStream.Length);
                             System.Console.WriteLine("bytesRead=" + bytesRead);

@@ -299,10 +299,7 @@ namespace FensaTro
 		{
 			for (int i = 3; i >= 0; i--)
 			{
-				int offset = i * 8;
-				byte b			= (byte)((int)(n >> offset));
-				
-				stream.WriteByte(b);
+				stream.WriteByte((byte)(n >> (i * 8)));
 			}
 		}
 

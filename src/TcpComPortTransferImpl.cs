@@ -247,7 +247,7 @@ namespace FensaTro
 							//Compute checksum
 							for(int i = 0; i < BUFFER_TRANSFER_SIZE; i++)
 							{
-								checkSum += (ushort)dataBuffer[i];
+								checkSum += dataBuffer[i];
 							}
 
 							Console.WriteLine("blockNum=" + blockNum);
