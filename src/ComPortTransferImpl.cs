@@ -66,7 +66,7 @@ namespace FensaTro
             }
             catch (Exception e)
             {
-                log.LogError("Unable to open " + fname ?? "", e);
+                log.LogError("Unable to open " + fname, e);
                 fileError = true;
             }
         }

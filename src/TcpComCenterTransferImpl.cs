@@ -42,7 +42,7 @@ namespace FensaTro
 			}
 			catch(Exception e)
 			{
-				log.LogError("Unable to open " + fname ?? "", e);
+				log.LogError("Unable to open " + fname, e);
 				fileError = true;
 			}
 

@@ -50,7 +50,7 @@ namespace FensaTro
 			}
 			catch(System.Exception e)
 			{
-				log.LogError("Unable to open " + fname ?? "", e);
+				log.LogError("Unable to open " + fname, e);
 				fileError = true;
 			}
 		}
